@@ -620,9 +620,7 @@ public class ApplicationController : MonoBehaviour {
     {
         UserOptionsManager.sharedManager.delay = index;
         notificationTarget.BroadcastMessage("delayDidChange", index, SendMessageOptions.DontRequireReceiver);
-        // Here the session is rebuilt from workoutLevel, whereas other handlers use
-        // breathingDifficulty.
-        activeSession = WorkoutSessionLibrary.sharedManager.sessionWithDifficultyAndExerciseMode(UserOptionsManager.sharedManager.workoutLevel, UserOptionsManager.sharedManager.exerciseModes);
+        activeSession = WorkoutSessionLibrary.sharedManager.sessionWithDifficultyAndExerciseMode(UserOptionsManager.sharedManager.breathingDifficulty, UserOptionsManager.sharedManager.exerciseModes);
     }
 
     void loadSurveyAnswers(int num)

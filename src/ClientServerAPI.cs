@@ -92,7 +92,7 @@ public class ClientServerAPI : MonoBehaviour {
 				email_ = responseDictionary["email"].ToString();
 				PlayerPrefs.SetString ("email", email_);
 				Dictionary<string, object> organization = (Dictionary<string, object>)responseDictionary["organization"];
-				organizationName_ = JsonWriter.Serialize(organization["name"]);
+				organizationName_ = organization["name"].ToString();
 				System.Array customizationsArray = (System.Array)organization["customizations"];
 				customizationsInfo_ = "{ }";
 				if(customizationsArray.Length > 0) {
@@ -166,7 +166,7 @@ public class ClientServerAPI : MonoBehaviour {
 				email_ = omg["email"].ToString();
 				PlayerPrefs.SetString ("email", email_);
 				session_id_ = omg["session_id"].ToString();
-				organizationName_ = JsonWriter.Serialize(organization);
+				organizationName_ = organization["name"].ToString();
 				System.Array customizationsArray = (System.Array)organization["customizations"];
 				customizationsInfo_ = "{ }";
 				if(customizationsArray.Length > 0) {
@@ -199,7 +199,7 @@ public class ClientServerAPI : MonoBehaviour {
 	}
 	private IEnumerator logoutCoroutine() {
 		string postedJson = "{ \"session_id\":\""+session_id_+"\"}";
-		WWW interwebs = new WWW(logoutURL, Encoding.Unicode.GetBytes(postedJson));
+		WWW interwebs = new WWW(logoutURL, new ASCIIEncoding().GetBytes(postedJson));
 		
 		yield return interwebs;
 		

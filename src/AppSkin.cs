@@ -1,0 +1,7 @@
+/// <summary>
+/// A look of the app, filled in the scene; ApplicationController holds the active one.
+/// </summary>
+[System.Serializable]
+public class AppSkin
+{
+}

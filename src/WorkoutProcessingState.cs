@@ -1,0 +1,6 @@
+public enum WorkoutProcessingState
+{
+    idle,
+    inprocess,
+    paused
+}

@@ -52,7 +52,7 @@ public static class Program
         bool found = false;
         foreach (Component component in Host.components(target))
         {
-            foreach (MethodInfo method in component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            foreach (MethodInfo method in component.GetType().GetMethods(Host.anyMethod))
             {
                 ParameterInfo[] parameters = method.GetParameters();
                 if (method.Name == methodName && parameters.Length == args.Length)

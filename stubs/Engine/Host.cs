@@ -12,7 +12,7 @@ namespace UnityEngine
 {
     public static class Host
     {
-        internal const BindingFlags anyMethod = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        public const BindingFlags anyMethod = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         internal static List<MonoBehaviour> pending_ = new List<MonoBehaviour>();
         private static List<MonoBehaviour> live_ = new List<MonoBehaviour>();
         private static List<Routine> routines_ = new List<Routine>();

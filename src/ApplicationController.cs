@@ -93,11 +93,11 @@ public class ApplicationController : MonoBehaviour {
         set {
             if (activeWorkout_ != null) {
                 activeWorkout_.session = value;
-            }
 
-            // Reassigns the same workout so the setter runs again: any running workout is stopped
-            // and listeners see the new session.
-            activeWorkout = activeWorkout_;
+                // Reassigns the same workout so the setter runs again: any running workout is stopped
+                // and listeners see the new session.
+                activeWorkout = activeWorkout_;
+            }
         }
     }
 
@@ -156,6 +156,12 @@ public class ApplicationController : MonoBehaviour {
         DefaultTrackableEventHandler.foundTracker += trackerFound;
         DefaultTrackableEventHandler.lostTracker += trackerLost;
         instructorObject_ = GameObject.Find("instructor");
+    }
+
+    void OnDestroy()
+    {
+        DefaultTrackableEventHandler.foundTracker -= trackerFound;
+        DefaultTrackableEventHandler.lostTracker -= trackerLost;
     }
 
     public IEnumerator Start()

@@ -126,7 +126,7 @@ public class ClientServerAPI : MonoBehaviour {
 		string uid = PlayerPrefs.GetString("insomnia_yoga_instanceid", System.Guid.NewGuid().ToString());
 		PlayerPrefs.SetString("insomnia_yoga_instanceid", uid);
 
-		string json = "{ \"install_guid\":\""+uid+"\", \"email\":\""+email+"\", \"password\":\""+password+"\"}";
+		string json = "{ \"install_guid\":\""+uid+"\", \"email\":"+JsonWriter.Serialize(email)+", \"password\":"+JsonWriter.Serialize(password)+"}";
 
 		WWW interwebs = new WWW(loginURL, new ASCIIEncoding().GetBytes(json));
 
@@ -142,7 +142,7 @@ public class ClientServerAPI : MonoBehaviour {
 
 		lastRequest_ = "login";
 		error_ = string.Empty;
-		if (interwebs.error != null || time >= targetTime-0.01f) {
+		if (interwebs.error != null || !interwebs.isDone) {
 			lastRequestSuccess_ = 0;
 			error_ = "Could not connect to the server.";
 			error();
@@ -208,15 +208,16 @@ public class ClientServerAPI : MonoBehaviour {
 		if (interwebs.error != null) {
 			lastRequestSuccess_ = 0;
 			error_ = "Could not connect to the server.";
-		}
-		JsonReader data = new JsonReader(interwebs.text);
-		
-		Dictionary<string, object> dict = data.Deserialize<Dictionary<string, object>>();
-		if(dict["error"].ToString().Length > 0) {
-			lastRequestSuccess_ = 0;
-			error_ = dict["error"].ToString();
 		} else {
-			lastRequestSuccess_ = 1;
+			JsonReader data = new JsonReader(interwebs.text);
+			
+			Dictionary<string, object> dict = data.Deserialize<Dictionary<string, object>>();
+			if(dict["error"].ToString().Length > 0) {
+				lastRequestSuccess_ = 0;
+				error_ = dict["error"].ToString();
+			} else {
+				lastRequestSuccess_ = 1;
+			}
 		}
 		yield return 0;
 	}
@@ -398,7 +399,7 @@ public class ClientServerAPI : MonoBehaviour {
 				if(customizationsInfo_ != null) {
 				JsonReader customJson = new JsonReader(customizationsInfo_);
 				Dictionary<string, object> customizations = customJson.Deserialize<Dictionary <string, object>>();
-					if(customizations.ContainsKey("S")) {
+					if(customizations.ContainsKey("last_modified")) {
 						result = customizations["last_modified"].ToString();
 					}
 				}
@@ -572,11 +573,11 @@ public class ClientServerAPI : MonoBehaviour {
 	private string stringWithinAString(string inception) {
 		string returnString = string.Empty;
 		for(int i = 0; i < inception.Length; i++) {
-			if(inception[i] != '\"') {
+			if(inception[i] != '\"' && inception[i] != '\\') {
 				returnString += inception[i];
 			} else {
 				returnString += '\\';
-				returnString += '\"';
+				returnString += inception[i];
 			}
 		}
 		return returnString;

@@ -82,7 +82,7 @@ public class Bootstrap : MonoBehaviour
                 if (organizationDict.ContainsKey("name") && organizationDict["name"] != (object)string.Empty)
                 {
                     // Organization users get "type=org&org=<name>"; everyone else stays "sub".
-                    typeAndOrg = "org&org=" + organizationDict["name"];
+                    typeAndOrg = "org&org=" + System.Uri.EscapeDataString(organizationDict["name"].ToString());
                 }
             }
 
@@ -111,11 +111,12 @@ public class Bootstrap : MonoBehaviour
 
                 // The image is shown only if it arrived before the limit, without error, is not an
                 // HTML page and is not the 8x8 placeholder texture; only then is the date stored,
-                // so a failed fetch retries next launch.
-                if (timeSpentOnWWW < 1.99 && www.isDone && www.error == null && !www.text.Contains("<html>") && !isErrorImage(www.texture))
+                // so a failed fetch retries next launch. The texture is read once: each read makes a new one.
+                Texture image = null;
+                if (timeSpentOnWWW < 1.99 && www.isDone && www.error == null && !www.text.Contains("<html>") && !isErrorImage(image = www.texture))
                 {
                     remoteMessaging.SetActive(true);
-                    remoteMessaging.renderer.material.mainTexture = www.texture;
+                    remoteMessaging.renderer.material.mainTexture = image;
                     PlayerPrefs.SetString("last_ad_date_" + appName, System.DateTime.UtcNow.ToString());
                 }
                 else

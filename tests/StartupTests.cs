@@ -72,6 +72,8 @@ public class StartupTests : GameTest
         LoginPanelController panel = component<LoginPanelController>("loginPanel");
         panel.login(email, "wrong");
         Assert.Equal("Wrong email or password.", errorShown());
+        Assert.False(call((ok, fail) => api.login(email, "lo\"tus\\", ok, fail)));
+        Assert.Equal("Wrong email or password.", api.error);
 
         panel.login(email, password);
         runUntil(() => api.error != "Wrong email or password.");

@@ -31,9 +31,10 @@ namespace UnityEngine
             return gameObject.components_.ToArray();
         }
 
-        /// <summary>Destroys the scene's objects and builds the level.</summary>
+        /// <summary>Destroys the scene's objects, telling their scripts (OnDestroy), and builds the level.</summary>
         public static void load(int level)
         {
+            message(live_.ToArray(), "OnDestroy");
             foreach (GameObject gameObject in GameObject.all_.ToArray())
             {
                 Object.Destroy(gameObject);

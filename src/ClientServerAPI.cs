@@ -67,18 +67,18 @@ public class ClientServerAPI : MonoBehaviour {
 	}
 	private IEnumerator getSessInfoCoroutine(string id, finishedRequest success, attemptReturnedError error) {
 		string postedJson = "{ \"session_id\":\""+id+"\"}";
-		WWW interwebs = new WWW(getSessionInfoURL, new ASCIIEncoding().GetBytes(postedJson));
+		WWW www = new WWW(getSessionInfoURL, new ASCIIEncoding().GetBytes(postedJson));
 		
-		yield return interwebs;
+		yield return www;
 		
 		lastRequest_ = "get_sessioninfo";
 		error_ = string.Empty;
-		if (interwebs.error != null) {
+		if (www.error != null) {
 			lastRequestSuccess_ = 0;
-			error_ = interwebs.error + " " + id;
+			error_ = www.error + " " + id;
 			error();
 		} else {
-			JsonReader data = new JsonReader(interwebs.text);
+			JsonReader data = new JsonReader(www.text);
 
 			Dictionary<string, object> responseDictionary = data.Deserialize<Dictionary<string,object>>();
 			if(responseDictionary["error"].ToString().Length > 0) {
@@ -87,7 +87,7 @@ public class ClientServerAPI : MonoBehaviour {
 				error();
 			} else {
 				lastRequestSuccess_ = 1;
-				PlayerPrefs.SetString("login_info", interwebs.text);
+				PlayerPrefs.SetString("login_info", www.text);
 				session_id_ = responseDictionary["session_id"].ToString();
 				email_ = responseDictionary["email"].ToString();
 				PlayerPrefs.SetString ("email", email_);
@@ -128,44 +128,43 @@ public class ClientServerAPI : MonoBehaviour {
 
 		string json = "{ \"install_guid\":\""+uid+"\", \"email\":"+JsonWriter.Serialize(email)+", \"password\":"+JsonWriter.Serialize(password)+"}";
 
-		WWW interwebs = new WWW(loginURL, new ASCIIEncoding().GetBytes(json));
+		WWW www = new WWW(loginURL, new ASCIIEncoding().GetBytes(json));
 
 		float time = 0;
 		float targetTime = 10;
 
 		if(PlayerPrefs.GetString("login_info",string.Empty) != string.Empty) {targetTime = 2;}
 
-		while(time < targetTime && !interwebs.isDone) {
+		while(time < targetTime && !www.isDone) {
 			time += Time.deltaTime;
 			yield return 1;
 		}
 
 		lastRequest_ = "login";
 		error_ = string.Empty;
-		if (interwebs.error != null || !interwebs.isDone) {
+		if (www.error != null || !www.isDone) {
 			lastRequestSuccess_ = 0;
 			error_ = "Could not connect to the server.";
 			error();
 		} else {
-			Dictionary<string, object> omg = JsonReader.Deserialize<Dictionary<string, object>>(interwebs.text);
+			Dictionary<string, object> responseDictionary = JsonReader.Deserialize<Dictionary<string, object>>(www.text);
 
-			if(omg["error"].ToString().Length > 0) {
+			if(responseDictionary["error"].ToString().Length > 0) {
 				lastRequestSuccess_ = 0;
-				error_ = omg["error"].ToString();
+				error_ = responseDictionary["error"].ToString();
 				error();
 			} else {
 				lastRequestSuccess_ = 1;
 				
-				string theDataString = JsonWriter.Serialize(omg);
-				PlayerPrefs.SetString("login_info", theDataString);
-				Dictionary<string, object> organization = (Dictionary<string, object>)omg["organization"];
+				PlayerPrefs.SetString("login_info", JsonWriter.Serialize(responseDictionary));
+				Dictionary<string, object> organization = (Dictionary<string, object>)responseDictionary["organization"];
 				
 				System.Array apps = (System.Array)organization["apps"];
 
 				PlayerPrefs.SetString ("password", password);
-				email_ = omg["email"].ToString();
+				email_ = responseDictionary["email"].ToString();
 				PlayerPrefs.SetString ("email", email_);
-				session_id_ = omg["session_id"].ToString();
+				session_id_ = responseDictionary["session_id"].ToString();
 				organizationName_ = organization["name"].ToString();
 				System.Array customizationsArray = (System.Array)organization["customizations"];
 				customizationsInfo_ = "{ }";
@@ -199,17 +198,17 @@ public class ClientServerAPI : MonoBehaviour {
 	}
 	private IEnumerator logoutCoroutine() {
 		string postedJson = "{ \"session_id\":\""+session_id_+"\"}";
-		WWW interwebs = new WWW(logoutURL, new ASCIIEncoding().GetBytes(postedJson));
+		WWW www = new WWW(logoutURL, new ASCIIEncoding().GetBytes(postedJson));
 		
-		yield return interwebs;
+		yield return www;
 		
 		lastRequest_ = "logout";
 		error_ = string.Empty;
-		if (interwebs.error != null) {
+		if (www.error != null) {
 			lastRequestSuccess_ = 0;
 			error_ = "Could not connect to the server.";
 		} else {
-			JsonReader data = new JsonReader(interwebs.text);
+			JsonReader data = new JsonReader(www.text);
 			
 			Dictionary<string, object> dict = data.Deserialize<Dictionary<string, object>>();
 			if(dict["error"].ToString().Length > 0) {
@@ -226,18 +225,18 @@ public class ClientServerAPI : MonoBehaviour {
 	}
 	private IEnumerator yogaGetPreferencesCoroutine(finishedRequest success, attemptReturnedError error) {
 		string postedJson = "{ \"session_id\":\""+session_id_+"\", \"app\":\""+app_name+"\"}";
-		WWW interwebs = new WWW(getPreferencesURL, new ASCIIEncoding().GetBytes(postedJson));
+		WWW www = new WWW(getPreferencesURL, new ASCIIEncoding().GetBytes(postedJson));
 		
-		yield return interwebs;
+		yield return www;
 		
 		lastRequest_ = "get_preferences";
 		error_ = string.Empty;
-		if (interwebs.error != null) {
+		if (www.error != null) {
 			lastRequestSuccess_ = 0;
 			error_ = "Could not connect to the server.";
 			error();
 		} else {
-			JsonReader data = new JsonReader(interwebs.text);
+			JsonReader data = new JsonReader(www.text);
 			
 			Dictionary<string, object> responseDict = data.Deserialize<Dictionary<string,object>>();
 			if(responseDict["error"].ToString().Length > 0) {
@@ -258,18 +257,18 @@ public class ClientServerAPI : MonoBehaviour {
 	}
 	private IEnumerator pranayamaGetPreferencesCoroutine(finishedRequest success, attemptReturnedError error) {
 		string postedJson = "{ \"session_id\":\""+session_id_+"\", \"app\":\"pranayama\"}";
-		WWW interwebs = new WWW(getPreferencesURL, new ASCIIEncoding().GetBytes(postedJson));
+		WWW www = new WWW(getPreferencesURL, new ASCIIEncoding().GetBytes(postedJson));
 		
-		yield return interwebs;
+		yield return www;
 		
 		lastRequest_ = "get_preferences";
 		error_ = string.Empty;
-		if (interwebs.error != null) {
+		if (www.error != null) {
 			lastRequestSuccess_ = 0;
 			error_ = "Could not connect to the server.";
 			error();
 		} else {
-			JsonReader data = new JsonReader(interwebs.text);
+			JsonReader data = new JsonReader(www.text);
 			
 			Dictionary<string, object> responseDict = data.Deserialize<Dictionary<string,object>>();
 			if(responseDict["error"].ToString().Length > 0) {
@@ -291,18 +290,18 @@ public class ClientServerAPI : MonoBehaviour {
 	private IEnumerator yogaSetPreferencesCoroutine(string preferences, finishedRequest success, attemptReturnedError error) {
 		string postedJson = "{ \"session_id\":\""+session_id_+"\", \"app\":\""+app_name+"\", \"prefs\":\""+stringWithinAString(preferences)+"\"}";
 		Debug.Log(preferences);
-		WWW interwebs = new WWW(setPreferencesURL, new ASCIIEncoding().GetBytes(postedJson));
+		WWW www = new WWW(setPreferencesURL, new ASCIIEncoding().GetBytes(postedJson));
 		
-		yield return interwebs;
+		yield return www;
 		
 		lastRequest_ = "set_preferences";
 		error_ = string.Empty;
-		if (interwebs.error != null) {
+		if (www.error != null) {
 			lastRequestSuccess_ = 0;
 			error_ = "Could not connect to the server.";
 			error();
 		} else {
-			JsonReader data = new JsonReader(interwebs.text);
+			JsonReader data = new JsonReader(www.text);
 			
 			Dictionary<string, object> responseDictionary = data.Deserialize<Dictionary<string,object>>();
 			if(responseDictionary["error"].ToString().Length > 0) {
@@ -325,18 +324,18 @@ public class ClientServerAPI : MonoBehaviour {
 		string startDateString = startDateTime.Year + "-" + startDateTime.Month + "-" + startDateTime.Day + " 00:00";
 		string endDateString = endDateTime.Year + "-" + endDateTime.Month + "-" + endDateTime.Day + " 23:59";
 		string postedJson = "{ \"session_id\":\""+session_id_+"\", \"app\":\""+app_name+"\", \"start\":\""+startDateString+"\", \"end\":\""+endDateString+"\"}";
-		WWW interwebs = new WWW(getLogURL, new ASCIIEncoding().GetBytes(postedJson));
+		WWW www = new WWW(getLogURL, new ASCIIEncoding().GetBytes(postedJson));
 		
-		yield return interwebs;
+		yield return www;
 		
 		lastRequest_ = "get_log";
 		error_ = string.Empty;
-		if (interwebs.error != null) {
+		if (www.error != null) {
 			lastRequestSuccess_ = 0;
 			error_ = "Could not connect to the server.";
 			error();
 		} else {
-			JsonReader data = new JsonReader(interwebs.text);
+			JsonReader data = new JsonReader(www.text);
 			
 			Dictionary<string, object> responseDictionary = data.Deserialize<Dictionary<string,object>>();
 			if(responseDictionary["error"].ToString().Length > 0) {
@@ -357,19 +356,19 @@ public class ClientServerAPI : MonoBehaviour {
 	private IEnumerator yogaSendEventsCoroutine(string event_, string name_, finishedRequest success, attemptReturnedError error) {
 		string postedJson = "{ \"session_id\":\""+session_id_+"\", \"app\":\""+app_name+"\", \"data\":\""+event_+"\"}";
 		Debug.Log(cleanUpForJson(postedJson));
-		WWW interwebs = new WWW(sendEventsURL, new ASCIIEncoding().GetBytes(cleanUpForJson(postedJson)));
+		WWW www = new WWW(sendEventsURL, new ASCIIEncoding().GetBytes(cleanUpForJson(postedJson)));
 		
-		yield return interwebs;
+		yield return www;
 		
 		lastRequest_ = "send_event";
 		error_ = string.Empty;
-		if (interwebs.error != null) {
+		if (www.error != null) {
 			lastRequestSuccess_ = 0;
 			error_ = "Could not connect to the server.";
 			Debug.Log(error_);
 			error();
 		} else {
-			JsonReader data = new JsonReader(interwebs.text);
+			JsonReader data = new JsonReader(www.text);
 			
 			Dictionary<string, object> responseDictionary = data.Deserialize<Dictionary<string,object>>();
 			if(responseDictionary["error"].ToString().Length > 0) {
@@ -411,7 +410,7 @@ public class ClientServerAPI : MonoBehaviour {
 			}
 		} else if(infoWanted == "sub_expires") {
 			JsonReader appsJson = new JsonReader(appsInfo_);
-			System.Array apps = (System.Array)appsJson.Deserialize<System.Array>();
+			System.Array apps = appsJson.Deserialize<System.Array>();
 			for(int i = 0; i < apps.Length; i++) {
 				Dictionary<string, object> currentApp = (Dictionary<string, object>)apps.GetValue(i);
 				if(currentApp["name"].ToString() == app_name) {
@@ -420,7 +419,7 @@ public class ClientServerAPI : MonoBehaviour {
 			}
 		} else if(infoWanted == "pref_last_modified") {
 			JsonReader appsJson = new JsonReader(appsInfo_);
-			System.Array apps = (System.Array)appsJson.Deserialize<System.Array>();
+			System.Array apps = appsJson.Deserialize<System.Array>();
 			for(int i = 0; i < apps.Length; i++) {
 				Dictionary<string, object> currentApp = (Dictionary<string, object>)apps.GetValue(i);
 				if(currentApp["name"].ToString() == app_name) {
@@ -432,7 +431,7 @@ public class ClientServerAPI : MonoBehaviour {
 			}
 		} else if(infoWanted == "sub_created") {
 			JsonReader appsJson = new JsonReader(appsInfo_);
-			System.Array apps = (System.Array)appsJson.Deserialize<System.Array>();
+			System.Array apps = appsJson.Deserialize<System.Array>();
 			for(int i = 0; i < apps.Length; i++) {
 				Dictionary<string, object> currentApp = (Dictionary<string, object>)apps.GetValue(i);
 				if(currentApp["name"].ToString() == app_name) {
@@ -441,7 +440,7 @@ public class ClientServerAPI : MonoBehaviour {
 			}
 		}  else if(infoWanted == "log_last_event") {
 			JsonReader appsJson = new JsonReader(appsInfo_);
-			System.Array apps = (System.Array)appsJson.Deserialize<System.Array>();
+			System.Array apps = appsJson.Deserialize<System.Array>();
 			for(int i = 0; i < apps.Length; i++) {
 				Dictionary<string, object> currentApp = (Dictionary<string, object>)apps.GetValue(i);
 				if(currentApp["name"].ToString() == app_name && currentApp.ContainsKey(infoWanted)) {
@@ -450,7 +449,7 @@ public class ClientServerAPI : MonoBehaviour {
 			}
 		} else {
 			JsonReader appsJson = new JsonReader(appsInfo_);
-			System.Array apps = (System.Array)appsJson.Deserialize<System.Array>();
+			System.Array apps = appsJson.Deserialize<System.Array>();
 			for(int i = 0; i < apps.Length; i++) {
 				Dictionary<string, object> currentApp = (Dictionary<string, object>)apps.GetValue(i);
 				if(currentApp["name"].ToString() == app_name) {
@@ -526,9 +525,9 @@ public class ClientServerAPI : MonoBehaviour {
 		wform.AddField ("app", app_name);
 		wform.AddField("data", data);
 
-		WWW interwebs = new WWW(sendCameraSettingsURL,wform);
+		WWW www = new WWW(sendCameraSettingsURL,wform);
 		
-		yield return interwebs;
+		yield return www;
 	}
 	public JsonReader getPrefsFromCache() {
 		return new JsonReader (PlayerPrefs.GetString(email_ + "_prefs_insomnia_yoga"));
@@ -539,7 +538,7 @@ public class ClientServerAPI : MonoBehaviour {
 	public Dictionary<string,int> getExerciseCounts() {
 		Dictionary<string,int> result = new Dictionary<string, int>();
 		JsonReader logs = new JsonReader(logInformation_);
-		System.Array logArray = (System.Array)logs.Deserialize<System.Array>();
+		System.Array logArray = logs.Deserialize<System.Array>();
 		for(int i = 0; i < logArray.Length; i++) {
 			Dictionary<string, object> currentLog = (Dictionary<string, object>)logArray.GetValue(i);
 			if(currentLog["name"].ToString() == "workoutDidEnd") {
@@ -570,14 +569,14 @@ public class ClientServerAPI : MonoBehaviour {
 
 		return returnString;
 	}
-	private string stringWithinAString(string inception) {
+	private string stringWithinAString(string text) {
 		string returnString = string.Empty;
-		for(int i = 0; i < inception.Length; i++) {
-			if(inception[i] != '\"' && inception[i] != '\\') {
-				returnString += inception[i];
+		for(int i = 0; i < text.Length; i++) {
+			if(text[i] != '\"' && text[i] != '\\') {
+				returnString += text[i];
 			} else {
 				returnString += '\\';
-				returnString += inception[i];
+				returnString += text[i];
 			}
 		}
 		return returnString;

@@ -35,7 +35,7 @@ public class Bootstrap : MonoBehaviour
 
         // More than one finger on screen at launch forces the remote image even if one was shown
         // within the last day.
-        StartCoroutine(startApp(Input.touchCount > 1 ? true : false));
+        StartCoroutine(startApp(Input.touchCount > 1));
     }
 
     /// <summary>

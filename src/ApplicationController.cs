@@ -184,7 +184,7 @@ public class ApplicationController : MonoBehaviour {
         workoutProcessor_.notificationTarget = notificationTarget;
 
         clientServerAPI.setUpInformation();
-        eventManager.GetComponent<ServerEventController>().getPreferencesFromServer();
+        eventManager.getPreferencesFromServer();
 
         yield return 0;
     }
